@@ -16,7 +16,7 @@ namespace CamtasiaOnline.Api
 			{
 				"live" => "https://app.example",
 				"stage" => "https://app-stage.example",
-				_ => "https://app-dev.example",
+				_ => System.Environment.GetEnvironmentVariable("ONLINE_WORKSPACE_DEV_URL") ?? "https://app-dev.example",
 			};
 		}
 

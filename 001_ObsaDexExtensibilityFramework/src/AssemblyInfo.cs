@@ -1,0 +1,4 @@
+using System.Reflection;
+using ObsaDex.ExtensibilityFramework;
+
+[assembly: AssemblyVersion(VersionConstants.CurrVersion)]

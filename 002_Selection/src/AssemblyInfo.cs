@@ -1,0 +1,4 @@
+using System.Reflection;
+using Selection;
+
+[assembly: AssemblyVersion(VersionConstants.CurrentVersion)]
