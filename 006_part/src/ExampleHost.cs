@@ -1,10 +1,12 @@
 // Example host: does the host program's part for the share plug-in and no more. Its sign-in is a
 // plain stand-in for the sign-in service: signed in when WORKSPACE_ACCESS_TOKEN holds a token.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using CamtasiaOnline;
 using ObsaDex.ExtensibilityFramework;
 using ObsaDex.ExtensibilityFramework.Plugins;
@@ -49,6 +51,7 @@ internal sealed class ExampleHost : IAppContextProvider, IPluginContext, ISignIn
   /// <summary>
   /// Arguments: [--server live|stage|dev] file...
   /// </summary>
+  [STAThread]
   private static void Main(string[] args)
   {
     bool named = args.Length > 1 && args[0] == "--server";
@@ -62,9 +65,33 @@ internal sealed class ExampleHost : IAppContextProvider, IPluginContext, ISignIn
       Format = (FileFormat)Enum.Parse(typeof(FileFormat), Path.GetExtension(path).TrimStart('.'), true)
     }).ToArray();
 
-    OutputResultInfo result = output.ShareAsync(Path.GetFileNameWithoutExtension(files[0].FilePath), files, false, host, CancellationToken.None).GetAwaiter().GetResult();
+    OutputResultInfo result = UiThreadContext.Run(() => output.ShareAsync(Path.GetFileNameWithoutExtension(files[0].FilePath), files, false, host, CancellationToken.None));
     Console.WriteLine($"result: {result.Result} {result.FailureMessage}");
     Console.WriteLine($"clipboard: {result.ClipboardData}");
     Console.WriteLine($"output locations: {string.Join(" ", result.OutputLocations ?? Enumerable.Empty<string>())}");
+  }
+
+  /// <summary>
+  /// Makes the calling thread the share's UI thread, as in a host, so that the plug-in's dialogs
+  /// come back to it after each await.
+  /// </summary>
+  private sealed class UiThreadContext : SynchronizationContext
+  {
+    private readonly BlockingCollection<(SendOrPostCallback, object)> _posted = new BlockingCollection<(SendOrPostCallback, object)>();
+
+    public override void Post(SendOrPostCallback d, object state) => _posted.Add((d, state));
+
+    public static T Run<T>(Func<Task<T>> run)
+    {
+      UiThreadContext context = new UiThreadContext();
+      SetSynchronizationContext(context);
+      Task<T> task = run();
+      task.ContinueWith(_ => context._posted.CompleteAdding(), TaskScheduler.Default);
+      foreach ((SendOrPostCallback d, object state) in context._posted.GetConsumingEnumerable())
+      {
+        d(state);
+      }
+      return task.GetAwaiter().GetResult();
+    }
   }
 }
