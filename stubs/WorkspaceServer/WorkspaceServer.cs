@@ -98,6 +98,7 @@ namespace OnlineWorkspace
 				catch (Exception) // A malformed request.
 				{
 				}
+				context.Request.InputStream.CopyTo(Stream.Null); // The rest of a refused body.
 				context.Response.StatusCode = status;
 				byte[] json = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body ?? new object()));
 				context.Response.ContentType = "application/json";
