@@ -119,16 +119,19 @@ namespace CamtasiaOnline.Api
 					int bytesRead = await fileStream.ReadAsync(byteArray, 0, 3145728, cancelToken).ConfigureAwait(false);
 					// These exact string literals need to be here for the API's check.
 
-					using (MultipartFormDataContent content = new MultipartFormDataContent())
+					// Each retry attempt builds new content, because the client disposes the content it has sent.
+					var response = await _webRequestRetryer.DoRequestAsync(() =>
 					{
+						MultipartFormDataContent content = new MultipartFormDataContent();
 						content.Add(new StringContent(3145728.ToString()), "_chunkSize");
 						content.Add(new StringContent(bytesRead.ToString()), "_currentChunkSize");
 						content.Add(new StringContent(chunkIndex.ToString()), "_chunkNumber");
 						content.Add(new StringContent(fileStream.Length.ToString()), "_totalSize");
 						content.Add(new ByteArrayContent(byteArray), "file", "file" + file.Format.GetExtensions().First());
-
-						// The same content object is reused by each retry attempt.
-						var response = await _webRequestRetryer.DoRequestAsync(() => _client.PostAsync(endpoint, content, cancelToken), cancelToken).ConfigureAwait(false);
+						return _client.PostAsync(endpoint, content, cancelToken);
+					}, cancelToken).ConfigureAwait(false);
+					using (response)
+					{
 						if (response?.StatusCode == HttpStatusCode.RequestEntityTooLarge)
 						{
 							long maxAllowedPayloadSize = -1L;
