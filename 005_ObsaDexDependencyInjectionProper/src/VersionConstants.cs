@@ -9,8 +9,5 @@ namespace ObsaDex.DependencyInjection.Properties
         public const string CompanyName = "ObsaDex Corporation";
         public const string ProductName = "ObsaDex.DependencyInjection.DryIoc";
         public const string CurrentVersion = "1.0.0.11338";
-        public VersionConstants()
-        {
-        }
     }
 }
