@@ -95,10 +95,10 @@ public sealed class ShareTests : IDisposable, IOutputListener
 		_server.AddProject("shared", "Admin", false);
 		_server.AddProject("shared, read only", "read", false);
 
-		List<Project> projects = await CreateApi().GetProjectAsync();
+		List<Project> projects = await CreateApi().GetProjectsAsync();
 
 		Assert.Equal(new[] { PluginResources.CamtasiaOnline_ShareToNewProject, "mine", "shared" }, projects.Select(p => p.Name));
-		Assert.Same(Project.DefaultProject, Assert.Single(await CreateApi("refused").GetProjectAsync()));
+		Assert.Same(Project.DefaultProject, Assert.Single(await CreateApi("refused").GetProjectsAsync()));
 	}
 
 	[Fact]

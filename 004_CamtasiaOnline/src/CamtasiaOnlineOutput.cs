@@ -73,7 +73,7 @@ namespace CamtasiaOnline
 				_selectedProject = Project.DefaultProject;
 				return true;
 			}
-			List<Project> projectList = await _api.GetProjectAsync().ConfigureAwait(true);
+			List<Project> projectList = await _api.GetProjectsAsync().ConfigureAwait(true);
 			ProjectPickerViewModel projectPickerViewModel = new ProjectPickerViewModel(PluginContext, projectList, _preferencesManager);
 			PluginDialogResult pluginDialogResult = PluginDialog.ShowPluginDialog(new ProjectPicker(projectPickerViewModel), PluginContext.GetParentWindowHwnd());
 			// Read even on Cancel, but a non-OK result makes the whole method return false.

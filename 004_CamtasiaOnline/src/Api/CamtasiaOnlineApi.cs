@@ -57,7 +57,7 @@ namespace CamtasiaOnline.Api
 		/// Returns DefaultProject first, then owned and then collaborated projects with write or
 		/// admin rights. Any request failure returns the list built so far.
 		/// </summary>
-		public async Task<List<Project>> GetProjectAsync()
+		public async Task<List<Project>> GetProjectsAsync()
 		{
 			List<Project> projectList = new List<Project>();
 			projectList.Add(Project.DefaultProject);
